@@ -1,0 +1,4 @@
+namespace Singletons
+{
+	internal delegate void StatusChangedHandler(object sender, StatusChangedEventArgs e);
+}

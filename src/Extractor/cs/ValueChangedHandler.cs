@@ -1,0 +1,4 @@
+namespace Singletons
+{
+	internal delegate void ValueChangedHandler(object sender, RequestFailedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Singletons
+{
+    internal delegate void SenderEventHandler(object sender, SenderEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Singletons
+{
+    internal delegate void ItemChangedHandler(object sender, OperationResultEventArgs e);
+}
