@@ -13,6 +13,8 @@ using NPOI.HPSF;
 using NPOI.HPSF.Wellknown;
 using NPOI.POIFS.FileSystem;
 using CommonVars = ForensicLib.CommonVars;
+using PropertyIDs = NPOI.HPSF.Wellknown.PropertyIDMap;
+using Array = System.Array;
 
 namespace Processing
 {
@@ -531,7 +533,7 @@ namespace Processing
                     if (int.TryParse(reader.ReadString(), out num))
                         EditTime = TimeSpan.FromMinutes(num);
                     break;
-                case @"ApplicationName":
+                case @"Application":
                     ApplicationName = reader.ReadString();
                     break;
                 case @"DocSecurity":
@@ -688,7 +690,7 @@ namespace Processing
             Subject = ps.GetProperty(PropertyIDs.PID_SUBJECT) as string;
             Keywords = ps.GetProperty(PropertyIDs.PID_KEYWORDS) as string;
             Comments = ps.GetProperty(PropertyIDs.PID_COMMENTS) as string;
-            Created = (ps.GetProperty(PropertyIDs.PID_CREATE_DTM) as DateTime?).ToFormattedDateTime();
+            Created = (ps.GetProperty(PropertyIDs.PID_Create_DTM) as DateTime?).ToFormattedDateTime();
             Modified = (ps.GetProperty(PropertyIDs.PID_LASTSAVE_DTM) as DateTime?).ToFormattedDateTime();
             LastModifiedBy = ps.GetProperty(PropertyIDs.PID_LASTAUTHOR) as string;
         }
@@ -735,6 +737,7 @@ namespace Processing
 
         private static string ReadString(PdfReader reader, string key)
         {
+            key = key.TrimStart('/');
             if (!reader.Info.ContainsKey(key)) return null;
             return reader.Info[key];
         }
@@ -853,7 +856,7 @@ namespace Processing
                             byte[] buffer = new byte[node.Document.Size];
                             node.Document.Read(buffer, 0);
                             if (!PropertySet.IsPropertySetStream(buffer, 0, buffer.Length)) continue;
-                            var memoryStream = new MemoryStream(buffer);
+                            var memoryStream = new NPOI.Util.ByteArrayInputStream(buffer);
                             try
                             {
                                 memoryStream.Seek(0, SeekOrigin.Begin);

@@ -1,0 +1,6 @@
+namespace Singletons
+{
+	internal sealed class StatusChangedEventArgs : System.EventArgs
+	{
+	}
+}

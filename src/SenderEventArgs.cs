@@ -1,0 +1,6 @@
+namespace Singletons
+{
+    internal sealed class SenderEventArgs : System.EventArgs
+    {
+    }
+}
