@@ -96,6 +96,7 @@ namespace MetaExtractor.Tests
             Assert.Equal("part.sldprt|C:/parts/part.sldprt", properties.CustomData);
             Assert.Equal("Carl Cad", properties.Author);
         }
+
         [Fact]
         public void ReadsOpenXmlDocument()
         {
