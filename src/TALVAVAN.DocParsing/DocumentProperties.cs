@@ -730,7 +730,7 @@ namespace Processing
 
             DateTime? lastSaveDtm = ps.GetProperty(PropertyIDs.PID_EDITTIME) as DateTime?;
             TimeSpan? timeEdited = lastSaveDtm.HasValue
-                                       ? lastSaveDtm - new DateTime(1601, 1, 1)
+                                       ? lastSaveDtm.Value.ToUniversalTime() - new DateTime(1601, 1, 1)
                                        : null;
             EditTime = timeEdited;
         }
@@ -790,11 +790,11 @@ namespace Processing
                     // Actual datetime
                     result = new DateTime(year, month, day, hour, minute, second);
 
-                    // Add zone
+                    // Remove zone
                     if (zoneIndicator != 'Z')
                     {
                         zone = new TimeSpan(zoneHours, zoneMinutes, 0);
-                        result = zoneIndicator == '+' ? result.Add(zone) : result.Subtract(zone);
+                        result = zoneIndicator == '+' ? result.Subtract(zone) : result.Add(zone);
                     }
                 }
                 else 
@@ -826,7 +826,7 @@ namespace Processing
                         {
                             advance = !handler(reader);
                         }
-                        catch
+                        catch when (reader.ReadState != ReadState.Error)
                         {
                         }
                     }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
+using System.Xml;
 using ICSharpCode.SharpZipLib.Zip;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -43,6 +45,7 @@ namespace MetaExtractor.Tests
             summary.Author = "Ann Author";
             summary.Title = "Budget";
             summary.CreateDateTime = new DateTime(2020, 5, 6, 7, 8, 9);
+            summary.EditTime = TimeSpan.FromMinutes(42).Ticks;
             workbook.SummaryInformation = summary;
             DocumentSummaryInformation documentSummary = PropertySetFactory.CreateDocumentSummaryInformation();
             documentSummary.Company = "Acme";
@@ -71,6 +74,7 @@ namespace MetaExtractor.Tests
             Assert.Equal("2020-05-06 07:08:09", properties.Created.ToString());
             Assert.Equal("Acme", properties.Company);
             Assert.Equal("Bob Boss", properties.Manager);
+            Assert.Equal(TimeSpan.FromMinutes(42), properties.EditTime);
         }
 
         [Fact]
@@ -98,7 +102,7 @@ namespace MetaExtractor.Tests
         }
 
         [Fact]
-        public void ReadsOpenXmlDocument()
+        public async Task ReadsOpenXmlDocument()
         {
             DocumentProperties properties = Read(".docx", DocumentFormat.OpenXml, stream => WriteZip(stream,
                 "docProps/core.xml",
@@ -113,6 +117,12 @@ namespace MetaExtractor.Tests
             Assert.Equal("Microsoft Office Word", properties.ApplicationName);
             Assert.Equal(4, properties.PageCount);
             Assert.Equal(TimeSpan.FromMinutes(90), properties.EditTime);
+            Task<Exception> malformed = Task.Run(() => Record.Exception(() => Read(".docx", DocumentFormat.OpenXml, stream => WriteZip(stream,
+                "docProps/core.xml",
+                "<cp:coreProperties xmlns:cp=\"http://schemas.openxmlformats.org/package/2006/metadata/core-properties\" xmlns:dc=\"http://purl.org/dc/elements/1.1/\">"
+                + "<dc:title>Re<port</dc:title></cp:coreProperties>"))));
+            Assert.Same(malformed, await Task.WhenAny(malformed, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.IsType<XmlException>(await malformed);
         }
 
         [Fact]
@@ -137,11 +147,11 @@ namespace MetaExtractor.Tests
             DocumentProperties properties = Read(".pdf", DocumentFormat.Pdf, stream =>
             {
                 var document = new Document();
-                PdfWriter.GetInstance(document, stream);
+                PdfWriter writer = PdfWriter.GetInstance(document, stream);
                 document.AddAuthor("Fay Pdf");
                 document.AddTitle("Invoice");
-                document.AddCreationDate();
                 document.Open();
+                writer.Info.Put(PdfName.Creationdate, new PdfString("D:20150619173443-04'00'"));
                 document.Add(new Paragraph("one"));
                 document.NewPage();
                 document.Add(new Paragraph("two"));
@@ -150,7 +160,7 @@ namespace MetaExtractor.Tests
             Assert.Equal("Fay Pdf", properties.Author);
             Assert.Equal("Invoice", properties.Title);
             Assert.Equal(2, properties.PageCount);
-            Assert.NotNull(properties.Created);
+            Assert.Equal("2015-06-19 21:34:43", properties.Created.ToString());
         }
 
         [Fact]
