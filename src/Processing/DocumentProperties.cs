@@ -13,7 +13,6 @@ using NPOI.HPSF;
 using NPOI.HPSF.Wellknown;
 using NPOI.POIFS.FileSystem;
 using CommonVars = ForensicLib.CommonVars;
-using PropertyIDs = NPOI.HPSF.Wellknown.PropertyIDMap;
 using Array = System.Array;
 
 namespace Processing
@@ -412,7 +411,7 @@ namespace Processing
                         if (propertySet.IsSummaryInformation)
                         {
                             ReadSummaryInformation(propertySet);
-                            CodePage = propertySet.GetProperty(PropertyIDs.PID_CODEPAGE) as int?;
+                            CodePage = propertySet.GetProperty(PropertyIDMap.PID_CODEPAGE) as int?;
                         }
                     });
         }
@@ -685,50 +684,50 @@ namespace Processing
 
         private void ReadSummaryInformation(PropertySet ps)
         {
-            Author = ps.GetProperty(PropertyIDs.PID_AUTHOR) as string;
-            Title = ps.GetProperty(PropertyIDs.PID_TITLE) as string;
-            Subject = ps.GetProperty(PropertyIDs.PID_SUBJECT) as string;
-            Keywords = ps.GetProperty(PropertyIDs.PID_KEYWORDS) as string;
-            Comments = ps.GetProperty(PropertyIDs.PID_COMMENTS) as string;
-            Created = (ps.GetProperty(PropertyIDs.PID_Create_DTM) as DateTime?).ToFormattedDateTime();
-            Modified = (ps.GetProperty(PropertyIDs.PID_LASTSAVE_DTM) as DateTime?).ToFormattedDateTime();
-            LastModifiedBy = ps.GetProperty(PropertyIDs.PID_LASTAUTHOR) as string;
+            Author = ps.GetProperty(PropertyIDMap.PID_AUTHOR) as string;
+            Title = ps.GetProperty(PropertyIDMap.PID_TITLE) as string;
+            Subject = ps.GetProperty(PropertyIDMap.PID_SUBJECT) as string;
+            Keywords = ps.GetProperty(PropertyIDMap.PID_KEYWORDS) as string;
+            Comments = ps.GetProperty(PropertyIDMap.PID_COMMENTS) as string;
+            Created = (ps.GetProperty(PropertyIDMap.PID_Create_DTM) as DateTime?).ToFormattedDateTime();
+            Modified = (ps.GetProperty(PropertyIDMap.PID_LASTSAVE_DTM) as DateTime?).ToFormattedDateTime();
+            LastModifiedBy = ps.GetProperty(PropertyIDMap.PID_LASTAUTHOR) as string;
         }
 
         private void ReadSummary(PropertySet ps)
         {
             if (ps.IsDocumentSummaryInformation)
             {
-                LinksDirty = ps.GetProperty(PropertyIDs.PID_LINKSDIRTY) as bool?;
-                Company = ps.GetProperty(PropertyIDs.PID_COMPANY) as string;
-                Manager = ps.GetProperty(PropertyIDs.PID_MANAGER) as string;
-                Scale = ps.GetProperty(PropertyIDs.PID_SCALE) as bool?;
-                MmClipCount = ps.GetProperty(PropertyIDs.PID_MMCLIPCOUNT) as int?;
-                HiddenSlideCount = ps.GetProperty(PropertyIDs.PID_HIDDENCOUNT) as int?;
-                NoteCount = ps.GetProperty(PropertyIDs.PID_NOTECOUNT) as int?;
-                SlideCount = ps.GetProperty(PropertyIDs.PID_SLIDECOUNT) as int?;
-                ParagraphCount = ps.GetProperty(PropertyIDs.PID_PARCOUNT) as int?;
-                LineCount = ps.GetProperty(PropertyIDs.PID_LINECOUNT) as int?;
-                ByteCount = ps.GetProperty(PropertyIDs.PID_BYTECOUNT) as int?;
-                PresentationFormat = ps.GetProperty(PropertyIDs.PID_PRESFORMAT) as string;
-                Category = ps.GetProperty(PropertyIDs.PID_CATEGORY) as string;
-                CodePage = ps.GetProperty(PropertyIDs.PID_CODEPAGE) as int?;
+                LinksDirty = ps.GetProperty(PropertyIDMap.PID_LINKSDIRTY) as bool?;
+                Company = ps.GetProperty(PropertyIDMap.PID_COMPANY) as string;
+                Manager = ps.GetProperty(PropertyIDMap.PID_MANAGER) as string;
+                Scale = ps.GetProperty(PropertyIDMap.PID_SCALE) as bool?;
+                MmClipCount = ps.GetProperty(PropertyIDMap.PID_MMCLIPCOUNT) as int?;
+                HiddenSlideCount = ps.GetProperty(PropertyIDMap.PID_HIDDENCOUNT) as int?;
+                NoteCount = ps.GetProperty(PropertyIDMap.PID_NOTECOUNT) as int?;
+                SlideCount = ps.GetProperty(PropertyIDMap.PID_SLIDECOUNT) as int?;
+                ParagraphCount = ps.GetProperty(PropertyIDMap.PID_PARCOUNT) as int?;
+                LineCount = ps.GetProperty(PropertyIDMap.PID_LINECOUNT) as int?;
+                ByteCount = ps.GetProperty(PropertyIDMap.PID_BYTECOUNT) as int?;
+                PresentationFormat = ps.GetProperty(PropertyIDMap.PID_PRESFORMAT) as string;
+                Category = ps.GetProperty(PropertyIDMap.PID_CATEGORY) as string;
+                CodePage = ps.GetProperty(PropertyIDMap.PID_CODEPAGE) as int?;
                 Status = ps.GetProperty(ContentStatusPropertyId) as string;
                 return;
             }
 
             if (!ps.IsSummaryInformation) return;
             ReadSummaryInformation(ps);
-            Revision = ps.GetProperty(PropertyIDs.PID_REVNUMBER) as string;
-            Security = ps.GetProperty(PropertyIDs.PID_SECURITY) as int?;
-            ApplicationName = ps.GetProperty(PropertyIDs.PID_APPNAME) as string;
-            CharCount = ps.GetProperty(PropertyIDs.PID_CHARCOUNT) as int?;
-            WordCount = ps.GetProperty(PropertyIDs.PID_WORDCOUNT) as int?;
-            PageCount = ps.GetProperty(PropertyIDs.PID_PAGECOUNT) as int?;
-            LastPrinted = (ps.GetProperty(PropertyIDs.PID_LASTPRINTED) as DateTime?).ToFormattedDateTime();
-            Template = ps.GetProperty(PropertyIDs.PID_TEMPLATE) as string;
+            Revision = ps.GetProperty(PropertyIDMap.PID_REVNUMBER) as string;
+            Security = ps.GetProperty(PropertyIDMap.PID_SECURITY) as int?;
+            ApplicationName = ps.GetProperty(PropertyIDMap.PID_APPNAME) as string;
+            CharCount = ps.GetProperty(PropertyIDMap.PID_CHARCOUNT) as int?;
+            WordCount = ps.GetProperty(PropertyIDMap.PID_WORDCOUNT) as int?;
+            PageCount = ps.GetProperty(PropertyIDMap.PID_PAGECOUNT) as int?;
+            LastPrinted = (ps.GetProperty(PropertyIDMap.PID_LASTPRINTED) as DateTime?).ToFormattedDateTime();
+            Template = ps.GetProperty(PropertyIDMap.PID_TEMPLATE) as string;
 
-            DateTime? lastSaveDtm = ps.GetProperty(PropertyIDs.PID_EDITTIME) as DateTime?;
+            DateTime? lastSaveDtm = ps.GetProperty(PropertyIDMap.PID_EDITTIME) as DateTime?;
             TimeSpan? timeEdited = lastSaveDtm.HasValue
                                        ? lastSaveDtm.Value.ToUniversalTime() - new DateTime(1601, 1, 1)
                                        : null;
