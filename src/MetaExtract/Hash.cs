@@ -14,30 +14,28 @@ namespace MetaExtract
 
 		public static string GetMD5HashFromStream(Stream file)
 		{
-			MD5 mD = MD5.Create();
-			byte[] ar = mD.ComputeHash(file);
-			return Hash.ToHexString(ar, null);
+			MD5 md5 = MD5.Create();
+			return ToHexString(md5.ComputeHash(file), null);
 		}
 
 		public static string GetMD5HashFromFile(string path)
 		{
-			MD5 mD = MD5.Create();
+			MD5 md5 = MD5.Create();
 			using (FileStream fileStream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
 			{
-				byte[] array = mD.ComputeHash(fileStream);
-				return Hash.ToHexString(array, null);
+				return ToHexString(md5.ComputeHash(fileStream), null);
 			}
 		}
 
 		private static string ToHexString(byte[] bytes, string option)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			for (int num = 0; num < bytes.Length; num++)
+			for (int i = 0; i < bytes.Length; i++)
 			{
-				stringBuilder.Append(bytes[num].ToString(StringHeap.ReadStringAt(2617)));
+				stringBuilder.Append(bytes[i].ToString(StringHeap.ReadStringAt(2617)));
 				if (string.Equals(option, StringHeap.ReadStringAt(2622)))
 				{
-					if (num != bytes.Length - 1)
+					if (i != bytes.Length - 1)
 					{
 						stringBuilder.Append(StringHeap.ReadStringAt(2629));
 					}
