@@ -11,28 +11,28 @@ namespace Singletons
 
 		protected override int CompareSubItems(BetterListViewSubItem itemA, BetterListViewSubItem itemB, BetterListViewSortMethod sortMethod, int order)
 		{
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
-			DateTime t = default(DateTime);
-			DateTime t2 = default(DateTime);
+			int result = 0;
+			int numberA = 0;
+			int numberB = 0;
+			DateTime dateA = default(DateTime);
+			DateTime dateB = default(DateTime);
 			if (itemA == null || itemB == null)
 			{
 				return base.CompareSubItems(itemA, itemB, sortMethod, order);
 			}
-			if (int.TryParse(itemA.Text, out num2) && int.TryParse(itemB.Text, out num3))
+			if (int.TryParse(itemA.Text, out numberA) && int.TryParse(itemB.Text, out numberB))
 			{
-				num = num2.CompareTo(num3);
+				result = numberA.CompareTo(numberB);
 			}
-			else if (DateTime.TryParse(itemA.Text, out t) && DateTime.TryParse(itemB.Text, out t2))
+			else if (DateTime.TryParse(itemA.Text, out dateA) && DateTime.TryParse(itemB.Text, out dateB))
 			{
-				num = t.CompareTo(t2);
+				result = dateA.CompareTo(dateB);
 			}
 			else
 			{
-				num = string.Compare(itemA.Text, itemB.Text);
+				result = string.Compare(itemA.Text, itemB.Text);
 			}
-			return num * order;
+			return result * order;
 		}
 	}
 }
