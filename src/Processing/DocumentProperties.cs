@@ -652,7 +652,7 @@ namespace Processing
                         FrameCount = num;
                     break;
                 case @"user-defined":
-                    string name = reader.GetAttribute(@"meta:name"), type = reader.GetAttribute(@"meta:value-type"), time = reader.ReadString();
+                    string name = reader.GetAttribute(@"meta:name"), type = reader.GetAttribute(@"meta:value-type"), value = reader.ReadString();
                     if (type != null)
                     {
                         try
@@ -660,19 +660,17 @@ namespace Processing
                             type = type.ToLowerInvariant().Trim();
                             if (type == @"time")
                             {
-                                var editTime = XmlConvert.ToTimeSpan(time);
-                                time = editTime.ToString();
+                                value = XmlConvert.ToTimeSpan(value).ToString();
                             }
                             else if (type == @"date")
                             {
-                                var date = DateTime.Parse(time);
-                                time = date.ToString();
+                                value = DateTime.Parse(value).ToString();
                             }
                         }
                         catch { }
                     }
 
-                    AddCustomDataItem((name == null ? string.Empty : name + @": ") + time);
+                    AddCustomDataItem((name == null ? string.Empty : name + @": ") + value);
                     break;
                 case @"template":
                     Template = reader.GetAttribute(@"xlink:title");
@@ -727,11 +725,10 @@ namespace Processing
             LastPrinted = (ps.GetProperty(PropertyIDMap.PID_LASTPRINTED) as DateTime?).ToFormattedDateTime();
             Template = ps.GetProperty(PropertyIDMap.PID_TEMPLATE) as string;
 
-            DateTime? lastSaveDtm = ps.GetProperty(PropertyIDMap.PID_EDITTIME) as DateTime?;
-            TimeSpan? timeEdited = lastSaveDtm.HasValue
-                                       ? lastSaveDtm.Value.ToUniversalTime() - new DateTime(1601, 1, 1)
-                                       : null;
-            EditTime = timeEdited;
+            DateTime? editTime = ps.GetProperty(PropertyIDMap.PID_EDITTIME) as DateTime?;
+            EditTime = editTime.HasValue
+                           ? editTime.Value.ToUniversalTime() - new DateTime(1601, 1, 1)
+                           : null;
         }
 
         private static string ReadString(PdfReader reader, string key)
@@ -742,20 +739,20 @@ namespace Processing
         }
 
         // Parse strings like "D:20150619173443-04'00'"
-        private static DateTime? ParseIsoDateTimeString(string b)
+        private static DateTime? ParseIsoDateTimeString(string value)
         {
             DateTime result;
             int length, year, month, day, hour, minute, second, zoneHours, zoneMinutes;
             char zoneIndicator;
             TimeSpan zone;
-            if (b == null) return null;
-            b = b.Trim();
+            if (value == null) return null;
+            value = value.Trim();
             try
             {
                 // Format: D:20150619173443-04'00'
-                if (b.StartsWith(@"D:"))
+                if (value.StartsWith(@"D:"))
                 {
-                    length = b.Length;
+                    length = value.Length;
                     year = 1;
                     month = 1;
                     day = 1;
@@ -767,20 +764,20 @@ namespace Processing
                     zoneIndicator = 'Z';
                     if (length >= 10)
                     {
-                        year = int.Parse(b.Substring(2, 4));
-                        month = int.Parse(b.Substring(6, 2));
-                        day = int.Parse(b.Substring(8, 2));
+                        year = int.Parse(value.Substring(2, 4));
+                        month = int.Parse(value.Substring(6, 2));
+                        day = int.Parse(value.Substring(8, 2));
                         if (length >= 16)
                         {
-                            hour = int.Parse(b.Substring(10, 2));
-                            minute = int.Parse(b.Substring(12, 2));
-                            second = int.Parse(b.Substring(14, 2));
+                            hour = int.Parse(value.Substring(10, 2));
+                            minute = int.Parse(value.Substring(12, 2));
+                            second = int.Parse(value.Substring(14, 2));
                             if (length >= 17)
                             {
-                                if ((zoneIndicator = b[16]) != 'Z')
+                                if ((zoneIndicator = value[16]) != 'Z')
                                 {
-                                    zoneHours = int.Parse(b.Substring(17, 2));
-                                    zoneMinutes = int.Parse(b.Substring(20, 2));
+                                    zoneHours = int.Parse(value.Substring(17, 2));
+                                    zoneMinutes = int.Parse(value.Substring(20, 2));
                                 }
                             }
                         }
@@ -798,7 +795,7 @@ namespace Processing
                 }
                 else 
                 {
-                    result = DateTime.Parse(b);
+                    result = DateTime.Parse(value);
                 }
             }
             catch
