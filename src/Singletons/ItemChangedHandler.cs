@@ -1,4 +1,0 @@
-namespace Singletons
-{
-    internal delegate void ItemChangedHandler(object sender, OperationResultEventArgs e);
-}

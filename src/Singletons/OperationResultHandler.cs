@@ -1,0 +1,4 @@
+namespace Singletons
+{
+    internal delegate void OperationResultHandler(object sender, OperationResultEventArgs e);
+}

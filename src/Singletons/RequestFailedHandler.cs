@@ -1,0 +1,4 @@
+namespace Singletons
+{
+	internal delegate void RequestFailedHandler(object sender, RequestFailedEventArgs e);
+}

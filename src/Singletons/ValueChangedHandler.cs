@@ -1,4 +1,0 @@
-namespace Singletons
-{
-	internal delegate void ValueChangedHandler(object sender, RequestFailedEventArgs e);
-}
