@@ -12,7 +12,6 @@ using iTextSharp.text.pdf;
 using NPOI.HPSF;
 using NPOI.HPSF.Wellknown;
 using NPOI.POIFS.FileSystem;
-using CommonVars = ForensicLib.CommonVars;
 using Array = System.Array;
 
 namespace Processing
